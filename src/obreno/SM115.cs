@@ -62,7 +62,8 @@ namespace obreno {
                 myRequest.Referer = null;
                 myRequest.ReadWriteTimeout = 2000; // 超时2秒
                 string recv = "";
-                recv = new StreamReader(myRequest.GetResponse().GetResponseStream()).ReadToEnd();
+                using (WebResponse response = myRequest.GetResponse())
+                    recv = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 string js = obreno.BHO.Resource1.addJS.Replace("{DATA}",recv.ToString());
                 document.parentWindow.execScript(js,"javascript");
             }
@@ -81,7 +82,7 @@ namespace obreno {
                 registryKey = Registry.LocalMachine.CreateSubKey(BHOKEYNAME);
 
             string guid = type.GUID.ToString("B");
-            RegistryKey ourKey = registryKey.OpenSubKey(guid);
+            RegistryKey ourKey = registryKey.OpenSubKey(guid, true);
             if (ourKey == null)
                 ourKey = registryKey.CreateSubKey(guid);
 
@@ -99,6 +100,16 @@ namespace obreno {
             string guid = type.GUID.ToString("B");
             if (registryKey != null)
                 registryKey.DeleteSubKey(guid, false);
+        }
+
+        public int SetSite(object site)
+        {
+            webBrowser = (WebBrowser)site;
+            if (webBrowser != null) {
+                webBrowser.DocumentComplete += OnDocumentComplete;
+                webBrowser.BeforeNavigate2 += OnBeforeNavigate2;
+            }
+            return 0;
         }
 
         public int GetSite(ref Guid guid, out IntPtr ppvSite)
