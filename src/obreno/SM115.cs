@@ -53,7 +53,7 @@ namespace obreno {
         public void GetData(string URL) {
             if (regex_115.IsMatch(URL)) {
                 String code = regex_code.Match(URL.ToString()).Groups[1].Value;
-                HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create("http://u.115.com/?ct=upload_api&ac=get_pick_code_info&version=1160&pickcode="+code);
+                HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create("http://u.115.com/?ct=upload_api&ac=get_pick_code_info&version=1160&pickcode="+Uri.EscapeDataString(code));
                 myRequest.UserAgent = "Mozilla/4.0 (compaatible; MSIE 6.0; Windows NT 5.3)";
                 myRequest.Accept = "*/*";
                 if (myRequest.Headers["Accept-Encoding"] != null) {
@@ -100,6 +100,7 @@ namespace obreno {
             string guid = type.GUID.ToString("B");
             if (registryKey != null)
                 registryKey.DeleteSubKey(guid, false);
+            registryKey?.Close();
         }
 
         public int SetSite(object site)
