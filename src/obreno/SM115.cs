@@ -32,7 +32,6 @@ namespace obreno {
         public void OnDocumentComplete(object pDisp, ref object URL) {
             if (regex_115.IsMatch(URL.ToString())) {
                 document = (HTMLDocument)webBrowser.Document;
-                document = (HTMLDocument)webBrowser.Document;
 
                 document.parentWindow.execScript(obreno.BHO.Resource1.sm115, "javascript");
                 document.parentWindow.execScript(obreno.BHO.Resource1.JSON, "javascript");
