@@ -39,7 +39,7 @@ namespace obreno {
                 IHTMLElement _BtnInsert = document.getElementById("sm115rerun");
                 Manager.DHTMLEventHandler btnEvtHndlr = new Manager.DHTMLEventHandler(document);
                 btnEvtHndlr.Handler += new Manager.DHTMLEvent(_BtnInsert_onclick);
-                ((DispHTMLButtonElement)_BtnInsert).onclick = ((object)(btnEvtHndlr));
+                ((DispHTMLButtonElement)_BtnInsert).onclick = btnEvtHndlr;
 
                 GetData(URL.ToString());
             }
@@ -51,7 +51,7 @@ namespace obreno {
 
         public void GetData(string URL) {
             if (regex_115.IsMatch(URL)) {
-                String code = regex_code.Match(URL.ToString()).Groups[1].Value;
+                String code = regex_code.Match(URL).Groups[1].Value;
                 HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create("http://u.115.com/?ct=upload_api&ac=get_pick_code_info&version=1160&pickcode="+Uri.EscapeDataString(code));
                 myRequest.UserAgent = "Mozilla/4.0 (compaatible; MSIE 6.0; Windows NT 5.3)";
                 myRequest.Accept = "*/*";
@@ -63,7 +63,7 @@ namespace obreno {
                 string recv = "";
                 using (WebResponse response = myRequest.GetResponse())
                     recv = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                string js = obreno.BHO.Resource1.addJS.Replace("{DATA}",recv.ToString());
+                string js = obreno.BHO.Resource1.addJS.Replace("{DATA}",recv);
                 document.parentWindow.execScript(js,"javascript");
             }
         }
